@@ -490,6 +490,7 @@ namespace Patch
         private void WriteUpdateInfoLog(string logFile)
         {
             ArrayList list = new ArrayList();
+            ArrayList names = new ArrayList();
 
             if (File.Exists(logFile) == true)
             {
@@ -500,8 +501,9 @@ namespace Patch
             // Write File Name
             foreach (UpdateFileInfo updateFileInfo in UpdateFileInfoCollection.UpdateFileInfoList)
             {
-                if (list.Contains(updateFileInfo.FileName) == false)
+                if (names.Contains(updateFileInfo.FileName) == false)
                 {
+                    names.Add(updateFileInfo.FileName);
                     FileInfo fi = new FileInfo(updateFileInfo.FullFileName);
 
                     // Each line holds the padded file name, then the last write time of the source
