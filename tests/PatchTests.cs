@@ -28,14 +28,28 @@ public class PatchTests
 		return s;
 	}
 
+	private static string Service(string name) => @"SYSTEM\CurrentControlSet\Services\" + name;
+
 	[Fact]
 	public void UpdatesAnInstallation()
 	{
 		using var s = Installation();
+		string[] services = { "AIC_AutoExecuteService", "AIC_NestingService", "AIC_ScheduleService", "AIC_SequenceService", "AIC_ToolAssignmentService" };
+		for (int i = 0; i < 4; i++)
+			s.Registry(Service(services[i]), "Status", i < 3 ? "Running" : "Stopped");
 		var run = s.Start(Patch, "pkg");
 
 		Assert.Equal(0, run.Exit());
-		Assert.Contains("Patch has finished successfully!", run.Output);
+		Assert.Equal(new[]
+		{
+			"Stopping the AIC_AutoExecuteService...", "Stopping the AIC_NestingService...", "Stopping the AIC_ScheduleService...",
+			"AIC_SequenceService  Stoped.", "Updating files ...",
+			"Starting the AIC_AutoExecuteService...", "Starting the AIC_NestingService...", "Starting the AIC_ScheduleService...",
+			"Starting the AIC_SequenceService...", "Patch has finished successfully!", "Press ENTER key to continue...",
+		}, run.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+		for (int i = 0; i < 4; i++)
+			Assert.Contains(">Running<", s.Read(s.RegistryFile(Service(services[i]))));
+		Assert.False(Directory.Exists(Path.GetDirectoryName(s.Path(s.RegistryFile(Service(services[4]))))));
 		foreach (var file in new[] { "Prog/Inst/AIC_Nesting/a.dll", "Prog/Inst/AIC_Main/Stack/a.dll", "Common/Fenvilin/AI-CAM/a.dll", "Prog/Inst/AIC_Sequence/s.dll", "Prog/Inst/AIC_Main/AICDataLayer.xml" })
 			Assert.Equal("new", s.Read(file));
 		Assert.False(File.Exists(s.Path("Prog/Inst/AIC_Autoexecute/a.dll")));
