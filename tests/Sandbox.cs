@@ -33,13 +33,8 @@ internal sealed class Sandbox : IDisposable
 	}
 
 	/// <summary>Writes an HKLM key as Mono keeps it: reg/LocalMachine/&lt;key in lower case&gt;/values.xml.</summary>
-	public void Registry(string key, params string[] namesAndValues)
-	{
-		var xml = new StringBuilder("<values>");
-		for (int i = 0; i < namesAndValues.Length; i += 2)
-			xml.Append($"<value name=\"{namesAndValues[i]}\" type=\"string\">{SecurityElement.Escape(namesAndValues[i + 1])}</value>");
-		Write(RegistryFile(key), xml.Append("</values>").ToString());
-	}
+	public void Registry(string key, string name, string value) =>
+		Write(RegistryFile(key), $"<values><value name=\"{name}\" type=\"string\">{SecurityElement.Escape(value)}</value></values>");
 
 	public string RegistryFile(string key) => "reg/LocalMachine/" + key.ToLowerInvariant().Replace('\\', '/') + "/values.xml";
 
