@@ -4,6 +4,8 @@ namespace Tests;
 public class PatchTests
 {
 	private static readonly string Patch = Sandbox.Program("002_Patch", "Patch");
+	// The installed files that the package's a.dll and AIC_Sequence\s.dll overwrite.
+	private static readonly string[] Targets = { "Prog/Inst/AIC_Nesting/a.dll", "Prog/Inst/AIC_Main/Stack/a.dll", "Common/Fenvilin/AI-CAM/a.dll", "Prog/Inst/AIC_Sequence/s.dll" };
 
 	/// <summary>
 	/// An installation at Prog\Inst\AIC_Main with an update package at pkg\Dlls. The backup, database
@@ -17,7 +19,7 @@ public class PatchTests
 		if (aicam)
 			s.Write("Prog/Inst/AIC_Main/AIC_MAIN.exe", "");
 		Directory.CreateDirectory(s.Path("Prog/Inst/AIC_Main/temp"));
-		foreach (var file in new[] { "Prog/Inst/AIC_Nesting/a.dll", "Prog/Inst/AIC_Main/Stack/a.dll", "Common/Fenvilin/AI-CAM/a.dll", "Prog/Inst/AIC_Sequence/s.dll" })
+		foreach (var file in Targets)
 			s.Write(file, "old");
 		foreach (var file in new[] { "pkg/Dlls/a.dll", "pkg/Dlls/AIC_Sequence/s.dll", "pkg/Dlls/AIC_Main/AICDataLayer.xml" })
 			s.Write(file, "new");
@@ -50,7 +52,7 @@ public class PatchTests
 		for (int i = 0; i < 4; i++)
 			Assert.Contains(">Running<", s.Read(s.RegistryFile(Service(services[i]))));
 		Assert.False(Directory.Exists(Path.GetDirectoryName(s.Path(s.RegistryFile(Service(services[4]))))));
-		foreach (var file in new[] { "Prog/Inst/AIC_Nesting/a.dll", "Prog/Inst/AIC_Main/Stack/a.dll", "Common/Fenvilin/AI-CAM/a.dll", "Prog/Inst/AIC_Sequence/s.dll", "Prog/Inst/AIC_Main/AICDataLayer.xml" })
+		foreach (var file in Targets.Append("Prog/Inst/AIC_Main/AICDataLayer.xml"))
 			Assert.Equal("new", s.Read(file));
 		Assert.False(File.Exists(s.Path("Prog/Inst/AIC_Autoexecute/a.dll")));
 		for (int i = 0; i < 50 && !s.Read("order").Contains("restore"); i++)
