@@ -108,12 +108,28 @@ public class PatchTests
 	}
 
 	[Fact]
-	public void FailsWithoutAnInstallPath()
+	public void StopsWithoutAnInstallPath()
 	{
 		using var s = Installation();
 		File.Delete(s.Path(s.RegistryFile(@"Software\Fenvilin\AICAM")));
+		var run = s.Start(Patch, "pkg");
 
-		s.Start(Patch, "pkg").EndAfter("Patch failed!");
+		Assert.Equal(0, run.Exit());
+		Assert.Equal(new[] { "Press ENTER key to continue..." }, run.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries));
 		Assert.Equal("old", s.Read("Prog/Inst/AIC_Main/Stack/a.dll"));
+	}
+
+	[Fact]
+	public void RestartsTheServicesWhenTheUpdateFails()
+	{
+		using var s = Installation();
+		s.Registry(Service("AIC_NestingService"), "Status", "Running");
+		// COM components in the package without the COMReg.bat that registers them.
+		s.Write("pkg/Dlls/AIC_COM_DOM.dll", "new");
+		var run = s.Start(Patch, "pkg");
+
+		run.EndAfter("Patch failed!");
+		Assert.Contains("Starting the AIC_NestingService...", run.Output);
+		Assert.Contains(">Running<", s.Read(s.RegistryFile(Service("AIC_NestingService"))));
 	}
 }

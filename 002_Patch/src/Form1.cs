@@ -216,6 +216,9 @@ namespace Patch
                     {
                         Console.WriteLine("Starting the " + SvsName + "...");
 
+                        // A service that is still stopping cannot be started yet, so it is waited
+                        // on until it has stopped.
+                        svc.WaitForStatus(ServiceControllerStatus.Stopped);
                         svc.Start();
                         // This blocks with no timeout until the service reports Running.
                         svc.WaitForStatus(ServiceControllerStatus.Running);
@@ -545,9 +548,11 @@ namespace Patch
         private void WorkThread()
         {
             WriteLog("GetProcessesByName(\"AppDomain.CurrentDomain.UnhandledException\")");
-            // Form1_Load subscribes the same handler. Each subscription stays, so the handler runs
-            // once per subscription.
+            // Form1_Load subscribes the same handler. Its subscription is removed first, so the
+            // handler runs once.
+            AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+            bool servicesStopped = false;
             try
             {
                 WriteLog("System.Diagnostics.Process");
@@ -583,9 +588,9 @@ namespace Patch
                 string[] sourceFileName = Directory.GetFileSystemEntries(sourcePath);
                 string aicamPath = GetAICAMPathFromRegistry();
                 // mfcPath is aicamPath minus its last segment; D:\A\B\C gives D:\A\B. An empty
-                // path, or one with no backslash, makes LastIndexOf return -1, so Substring throws
-                // and the general catch below takes over.
-                string mfcPath = aicamPath.Substring(0, aicamPath.LastIndexOf("\\"));
+                // path stays empty and ends the update at the check below. One with no backslash
+                // makes LastIndexOf return -1, so Substring throws and the general catch takes over.
+                string mfcPath = aicamPath == "" ? "" : aicamPath.Substring(0, aicamPath.LastIndexOf("\\"));
                 try
                 {
                     // The backup runs only when one of the two products is detected, and the
@@ -622,6 +627,7 @@ namespace Patch
                     StopSvs("AIC_ScheduleService");
                     StopSvs("AIC_SequenceService");
                     StopSvs("AIC_ToolAssignmentService");
+                    servicesStopped = true;
                 }
 
                 Console.WriteLine("Updating files ...");
@@ -890,12 +896,11 @@ namespace Patch
                 if (DetectAICAM(aicamPath) == true)
                 {
                     // These copies are outside any local try. One failure ends the patch in the
-                    // general catch, before the logs, restore and service restart.
-                    if (Directory.Exists(sourcePath + "\\FABRISIM") == true)
+                    // general catch, before the logs and restore. Without FabriSIM in the registry
+                    // they are skipped.
+                    if (Directory.Exists(sourcePath + "\\FABRISIM") == true && GetFabriSIMPath() != null)
                     {
                         string[] sourceFile = Directory.GetFiles(sourcePath + "\\FABRISIM");
-                        // A null result is concatenated as an empty string, so the targets below
-                        // become paths from the root of the current drive.
                         string fabriSIMBinPath = GetFabriSIMPath();
 
                         foreach (string file in sourceFile)
@@ -1077,6 +1082,16 @@ namespace Patch
                 return;
             }catch (Exception e)
             {
+                // The services stopped above are started again, so a failed update does not leave
+                // them down.
+                if (servicesStopped == true)
+                {
+                    StartSvs("AIC_AutoExecuteService");
+                    StartSvs("AIC_NestingService");
+                    StartSvs("AIC_ScheduleService");
+                    StartSvs("AIC_SequenceService");
+                    StartSvs("AIC_ToolAssignmentService");
+                }
                 Console.WriteLine(e.Message);
                 Console.WriteLine("Patch failed!");
                 Console.WriteLine("Please make sure you have administrator right and files not in use!");
