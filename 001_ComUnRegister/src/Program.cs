@@ -6,9 +6,9 @@ namespace ComUnRegister {
 		static void Main(string[] args) {
 			string commonProgram = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles);
 			// "-u" makes regsvr32 unregister; quotes keep paths with spaces whole.
-			Register(string.Concat(new string[] { @"-u """, commonProgram, @"\Amada\AI-CAM\AIC_ToolAssignment.dll""" }));
-			Register(string.Concat(new string[] { @"-u """, commonProgram, @"\Amada\AI-CAM\AIC_Attribute.dll""" }));
-			Register(string.Concat(new string[] { @"-u """, commonProgram, @"\Amada\AI-CAM\ProcessPathBuilder.dll""" }));
+			Register(@"-u """ + commonProgram + @"\Amada\AI-CAM\AIC_ToolAssignment.dll""");
+			Register(@"-u """ + commonProgram + @"\Amada\AI-CAM\AIC_Attribute.dll""");
+			Register(@"-u """ + commonProgram + @"\Amada\AI-CAM\ProcessPathBuilder.dll""");
 			string installPath = GetAICAMPathFromRegistry();
 			// Only the shared-folder components are unregistered when the registry value is absent
 			// or has no backslash.
