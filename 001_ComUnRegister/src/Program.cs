@@ -27,8 +27,8 @@ namespace ComUnRegister {
 		}
 
 
-		private static void Register(string path) {
-			System.Diagnostics.ProcessStartInfo progInfo = new System.Diagnostics.ProcessStartInfo("regsvr32.exe", path);
+		private static void Register(string arguments) {
+			System.Diagnostics.ProcessStartInfo progInfo = new System.Diagnostics.ProcessStartInfo("regsvr32.exe", arguments);
 			System.Diagnostics.Process reg = System.Diagnostics.Process.Start(progInfo);
 			// Waiting keeps the unregistrations strictly one after another.
 			reg.WaitForExit();
