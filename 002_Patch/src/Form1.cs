@@ -459,8 +459,7 @@ namespace Patch
             {
                 m_UpdateFileInfo = new UpdateFileInfo();
                 m_UpdateFileInfo.FullFileName = sDir;
-                string name = new FileInfo(sDir).Name;
-                m_UpdateFileInfo.FileName = name;
+                m_UpdateFileInfo.FileName = fi.Name;
                 m_UpdateFileInfo.TagetDir = dDir;
                 m_UpdateFileInfo.TagetDirList.Add(dDir);
                 UpdateFileInfoCollection.Add(m_UpdateFileInfo);
@@ -1040,7 +1039,7 @@ namespace Patch
                         Process p1 = Process.Start(mfcPath + "\\AIC_Autoexecute\\UpdateAutoDB.exe");
                         p1.WaitForExit();
 
-                        Process p = Process.Start(aicamPath + "\\BackupRestore\\AIC_Restore.exe");
+                        Process.Start(aicamPath + "\\BackupRestore\\AIC_Restore.exe");
                     }
                 }
                 catch
