@@ -451,17 +451,17 @@ namespace Patch
         /// once per destination. A source path ending in a separator has an empty Name and is not
         /// recorded.
         /// </summary>
-        private void AddUpdateInfoToList(string sDir, string dDir)
+        private void AddUpdateInfoToList(string sFilePath, string dFilePath)
         {
-            FileInfo fi = new FileInfo(sDir);
+            FileInfo fi = new FileInfo(sFilePath);
 
             if (fi.Name != "")
             {
                 m_UpdateFileInfo = new UpdateFileInfo();
-                m_UpdateFileInfo.FullFileName = sDir;
+                m_UpdateFileInfo.FullFileName = sFilePath;
                 m_UpdateFileInfo.FileName = fi.Name;
-                m_UpdateFileInfo.TagetDir = dDir;
-                m_UpdateFileInfo.TagetDirList.Add(dDir);
+                m_UpdateFileInfo.TagetDir = dFilePath;
+                m_UpdateFileInfo.TagetDirList.Add(dFilePath);
                 UpdateFileInfoCollection.Add(m_UpdateFileInfo);
             }
         }
