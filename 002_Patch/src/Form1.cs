@@ -897,10 +897,10 @@ namespace Patch
                     // These copies are outside any local try. One failure ends the patch in the
                     // general catch, before the logs and restore. Without FabriSIM in the registry
                     // they are skipped.
-                    if (Directory.Exists(sourcePath + "\\FABRISIM") == true && GetFabriSIMPath() != null)
+                    string fabriSIMBinPath = GetFabriSIMPath();
+                    if (Directory.Exists(sourcePath + "\\FABRISIM") == true && fabriSIMBinPath != null)
                     {
                         string[] sourceFile = Directory.GetFiles(sourcePath + "\\FABRISIM");
-                        string fabriSIMBinPath = GetFabriSIMPath();
 
                         foreach (string file in sourceFile)
                         {
