@@ -236,6 +236,16 @@ namespace Patch
             }
         }
 
+        // Start the installation's services, the ones that WorkThread stops
+        private void StartServices()
+        {
+            StartSvs("AIC_AutoExecuteService");
+            StartSvs("AIC_NestingService");
+            StartSvs("AIC_ScheduleService");
+            StartSvs("AIC_SequenceService");
+            StartSvs("AIC_ToolAssignmentService");
+        }
+
         // Get the Install Path from the Registry
         public string GetAICAMPathFromRegistry()
         {
@@ -1050,11 +1060,7 @@ namespace Patch
                 // Start Services
                 if (DetectAICAM(aicamPath) == true || DetectTubeCut(mfcPath + "\\3D-Laser") == true)
                 {
-                    StartSvs("AIC_AutoExecuteService");
-                    StartSvs("AIC_NestingService");
-                    StartSvs("AIC_ScheduleService");
-                    StartSvs("AIC_SequenceService");
-                    StartSvs("AIC_ToolAssignmentService");
+                    StartServices();
                 }
 
                 Console.WriteLine("Patch has finished successfully!");
@@ -1085,11 +1091,7 @@ namespace Patch
                 // them down.
                 if (servicesStopped == true)
                 {
-                    StartSvs("AIC_AutoExecuteService");
-                    StartSvs("AIC_NestingService");
-                    StartSvs("AIC_ScheduleService");
-                    StartSvs("AIC_SequenceService");
-                    StartSvs("AIC_ToolAssignmentService");
+                    StartServices();
                 }
                 Console.WriteLine(e.Message);
                 Console.WriteLine("Patch failed!");
