@@ -50,6 +50,8 @@ internal sealed class Sandbox : IDisposable
 		};
 		info.Environment["MONO_IOMAP"] = "all";
 		info.Environment["MONO_REGISTRY_PATH"] = Path("reg");
+		// An input method the session names that X can't read makes Mono's WinForms print a warning.
+		info.Environment.Remove("XMODIFIERS");
 		if (pathFirst != null)
 			info.Environment["PATH"] = pathFirst + ":" + info.Environment["PATH"];
 		return new Run(Process.Start(info)!);
